@@ -5,7 +5,6 @@
  */
 using System;
 using System.IO;
-using PathOfValheiman.API;
 using UnityEngine;
 
 namespace PoVPlus.Pantheon

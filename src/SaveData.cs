@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using PathOfValheiman.API;
 using UnityEngine;
 
 namespace PoVPlus.Pantheon
