@@ -11,6 +11,9 @@ using BepInEx.Bootstrap;
 using UnityEngine;
 using Valheiman.Api;
 
+// The key under which the add-on keeps its save in the character's custom data.
+const string SaveKey = "povplus.pantheon";
+
 Chainloader.Start(typeof(Valheiman.PovPlugin), typeof(PoVPlus.Pantheon.Plugin));
 FrameLoop.Step(1f / 30f);
 
@@ -19,7 +22,7 @@ playerBase.m_type = EffectArea.Type.PlayerBase;
 playerBase.m_radius = 20f;
 Player player = new GameObject("Player").AddComponent<Player>();
 player.m_bossKeys.UnionWith(args.Skip(1));
-if (args.Length > 0) player.m_customData["povplus.pantheon"] = args[0];
+if (args.Length > 0) player.m_customData[SaveKey] = args[0];
 Player.m_localPlayer = player;
 
 for (int frame = 0; frame < 60; frame++) FrameLoop.Step(1f / 30f);
@@ -32,4 +35,4 @@ foreach (CustomNode node in tree?.Nodes ?? Enumerable.Empty<CustomNode>())
     string footnote = tree.Footnote(node.Id);
     if (footnote != "") Console.WriteLine("    (" + footnote + ")");
 }
-Console.WriteLine("Saved pantheon: " + (player.m_customData.TryGetValue("povplus.pantheon", out string saved) ? saved : "(none)"));
+Console.WriteLine("Saved pantheon: " + (player.m_customData.TryGetValue(SaveKey, out string saved) ? saved : "(none)"));

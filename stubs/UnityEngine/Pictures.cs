@@ -15,12 +15,11 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
-        /// <summary>A sprite showing the given part of a texture.</summary>
+        /// <summary>A sprite showing a texture; nothing is drawn, so the part and pivot are not kept.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { texture = texture };
         }
     }
 }
