@@ -134,8 +134,8 @@ namespace PoVPlus.Pantheon
             // Ten seconds since the last hit counts as out of combat.
             calm = SE_PantheonWard.SecondsSinceHit >= 10f;
 
-            // The engine's own question for whether PvP lets the two sides strike each other at all.
-            noAttack = p.CanSwitchPVP();
+            // PvP must be off, so no other player can strike while a god is taken.
+            noAttack = !p.IsPVPEnabled();
 
             notHalls = !PovSide.InHalls();
             // Every flag is filled in even when an earlier one fails, so the caller can tell which

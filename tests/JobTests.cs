@@ -81,9 +81,9 @@ namespace PoVPlus.Pantheon.Tests
             Assert.Equal("Return to your base, out of combat, to call on a god.", tree.Footnote("thor"));
             Assert.False(Take("thor"));
             p.transform.position = new Vector3();
-            p.m_pvpLocked = true;
+            p.m_pvp = true;
             Assert.False(Take("thor"));
-            p.m_pvpLocked = false;
+            p.m_pvp = false;
             HallMapRun run = HallMapRun.Begin("inside", 1, new Vector3(), 5f, p.GetPlayerID());
             Assert.False(Take("thor"));
             run.End(false);

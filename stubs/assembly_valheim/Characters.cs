@@ -58,11 +58,11 @@ public class Player : Character
     public Dictionary<string, string> m_customData = new Dictionary<string, string>();
     /// <summary>The boss keys this player has earned.</summary>
     public HashSet<string> m_bossKeys = new HashSet<string>();
-    /// <summary>Set by the host where PvP may not be switched.</summary>
-    public bool m_pvpLocked;
+    /// <summary>Whether this player has PvP switched on, so other players may strike them.</summary>
+    public bool m_pvp;
 
     public long GetPlayerID() { return m_playerID; }
-    public bool CanSwitchPVP() { return !m_pvpLocked; }
+    public bool IsPVPEnabled() { return m_pvp; }
 }
 
 /// <summary>One hit: its damage and who dealt it.</summary>
