@@ -16,8 +16,8 @@ namespace PoVPlus.Pantheon
         {
             // The resource name is the namespace prefix plus the file name, so "nodes.thor.png" is
             // looked up as PoVPlus.Pantheon.nodes.thor.png.
-            string stream = "PoVPlus.Pantheon." + name;
-            using (Stream r = typeof(Art).Assembly.GetManifestResourceStream(stream))
+            string resource = "PoVPlus.Pantheon." + name;
+            using (Stream r = typeof(Art).Assembly.GetManifestResourceStream(resource))
             {
                 if (r == null) { Plugin.Log.LogWarning("The picture " + name + " is missing from the DLL."); return null; }
                 byte[] b = new byte[r.Length];

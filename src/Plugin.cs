@@ -182,7 +182,7 @@ namespace PoVPlus.Pantheon
             _hooked = true;
             Valheiman.Api.Events.CharacterLoaded += (Player p) => { if (CharacterLoaded != null) CharacterLoaded(p); };
             Valheiman.Api.Events.HallsEnded      += (bool won) => { if (HallsEnded != null) HallsEnded(won); };
-            Valheiman.Api.Trees.NodeChanged      += (string tree_, string node_, bool on_) => { if (NodeChanged != null) NodeChanged(tree_, node_, on_); };
+            Valheiman.Api.Trees.NodeChanged      += (string tree, string node, bool on) => { if (NodeChanged != null) NodeChanged(tree, node, on); };
         }
 
         /// <summary>

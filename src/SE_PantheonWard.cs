@@ -116,8 +116,8 @@ namespace PoVPlus.Pantheon
             SaveData d = Souls.Data;
             // Rows are taken from tier 0 up to the god's saved tier, inclusive. With a saved tier
             // of 2 and five tiers that gives tiers 0, 1 and 2; with no saved tier, only tier 0.
-            int eagerTier = d != null && d.Tiers != null && d.Tiers.TryGetValue(god.Id, out int t) ? t : 0;
-            for (int i = 0; i <= eagerTier && i < god.Tiers.Length; i++)
+            int savedTier = d != null && d.Tiers != null && d.Tiers.TryGetValue(god.Id, out int t) ? t : 0;
+            for (int i = 0; i <= savedTier && i < god.Tiers.Length; i++)
                 if (god.Tiers[i] != null)
                     foreach (Row r in god.Tiers[i])
                         if (r != null && r.Stat != null && r.Stat.StartsWith("ward:")) s_rows.Add(r);
