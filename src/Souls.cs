@@ -130,7 +130,7 @@ namespace PoVPlus.Pantheon
         {
             // Changes from other trees, from the tree's own refresh and from giving a god back are
             // ignored, so a refresh cannot spend souls again.
-            if (tree != "pantheon" || PantheonTree.Refreshing || !on) return;
+            if (tree != PantheonTree.Id || PantheonTree.Refreshing || !on) return;
             God g = Gods.Get(node);
             if (g == null) return;
             int banked = SoulRules.SpendBank(Data, g);
