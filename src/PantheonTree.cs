@@ -157,10 +157,7 @@ namespace PoVPlus.Pantheon
 
                 // A refresh puts a held god back and takes it again, so it is not held to the safety check.
                 if (Refreshing) return true;
-                Player p = Player.m_localPlayer;
-                bool calm, noAttack;
-                bool notHalls, ignoredInBase;
-                return SafeParts(p, out ignoredInBase, out calm, out noAttack, out notHalls);
+                return SafeParts(Player.m_localPlayer, out _, out _, out _, out _);
             }
             catch (Exception ex)
             {
@@ -179,10 +176,9 @@ namespace PoVPlus.Pantheon
                 God g = Gods.Get(nodeId);
                 if (g == null) return "";
                 if (!Souls.Unlocked(g)) return "Defeat " + g.BossName + " to call on " + g.Name + ".";
-                bool inBase, calm, noAttack, notHalls;
                 // A held god keeps showing its progress anywhere; only a god not yet held shows
                 // the safety message when a condition fails.
-                if (!IsHeld(g) && !SafeParts(Player.m_localPlayer, out inBase, out calm, out noAttack, out notHalls)) return "Return to your base, out of combat, to call on a god.";
+                if (!IsHeld(g) && !SafeParts(Player.m_localPlayer, out _, out _, out _, out _)) return "Return to your base, out of combat, to call on a god.";
 
                 int next = Tier(g) + 1;
                 if (next >= g.Tiers.Length) return "Fully empowered.";
