@@ -115,7 +115,7 @@ namespace PoVPlus.Pantheon
             if (god?.Tiers == null) return;
             SaveData d = Souls.Data;
             // Rows are taken from tier 0 up to the god's saved tier, inclusive. With a saved tier
-            // of 2 and five tiers that gives tiers 0, 1 and 2; with no saved tier, only tier 0.
+            // of 2 and four tiers that gives tiers 0, 1 and 2; with no saved tier, only tier 0.
             int savedTier = d != null && d.Tiers != null && d.Tiers.TryGetValue(god.Id, out int t) ? t : 0;
             for (int i = 0; i <= savedTier && i < god.Tiers.Length; i++)
                 if (god.Tiers[i] != null)
